@@ -1,4 +1,5 @@
 using EvveTia.Resx;
+using System;
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 
@@ -32,5 +33,30 @@ namespace EvveTia.Utility
         public BitmapImage Image { get; set; }
         public string ActionTips { get; set; }
         public bool HadCompleted { get; set; }
+    }
+
+    class PairingFactory
+    {
+        private const string StepImageUri = "pack://application:,,,/Resources/step_placeholder.png";
+
+        public void ConfigureDevicePairingInfo(DeviceInfo deviceInfo)
+        {
+            deviceInfo.DeviceSolution = DeviceSolution.NagaV3Pro;
+            deviceInfo.DongleVidPid = Common.NagaV3Pro_Dongle_VidPid;
+            deviceInfo.DeviceVidPid = Common.NagaV3Pro_Mouse_VidPid;
+            deviceInfo.PairingStepNum = 2;
+            deviceInfo.PairingStepDetailDic[1] = new PairingStepDetail
+            {
+                Step = StrResource.step1,
+                ActionTips = StrResource.step1_tips,
+                Image = new BitmapImage(new Uri(StepImageUri))
+            };
+            deviceInfo.PairingStepDetailDic[2] = new PairingStepDetail
+            {
+                Step = StrResource.step2,
+                ActionTips = StrResource.step2_tips,
+                Image = new BitmapImage(new Uri(StepImageUri))
+            };
+        }
     }
 }

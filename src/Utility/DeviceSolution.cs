@@ -1,0 +1,12 @@
+namespace EvveTia.Utility
+{
+    public enum DeviceSolution
+    {
+        NagaV3Pro,
+        WiredKeyboard,
+        WiredViperV4Pro,
+        WirelessMouse,
+        WirelessKeyboard,
+        WirelessChair
+    }
+}

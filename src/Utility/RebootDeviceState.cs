@@ -1,0 +1,8 @@
+namespace EvveTia.Utility
+{
+    public enum RebootDeviceState
+    {
+        Unplugged,
+        Plugged
+    }
+}
