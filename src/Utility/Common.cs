@@ -90,7 +90,7 @@ namespace EvveTia.Utility
                 for (retry = 0; retry < 3; retry++)
                 {
                     byte GET_MIDCODE_CMD = 0x04;
-                    byte[] tx_dongle = new byte[2];
+                    byte[] tx_dongle = new byte[6];
                     Array.Clear(tx_dongle, 0, tx_dongle.Length);
                     tx_dongle[0] = 0x05;
                     tx_dongle[1] = 0x00;
@@ -134,7 +134,7 @@ namespace EvveTia.Utility
         {
             if (System.IO.File.Exists(AnneExePath))
             {
-                System.Diagnostics.Process process = new System.Diagnostics.Process();
+                using System.Diagnostics.Process process = new System.Diagnostics.Process();
                 System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(AnneExePath, cmdparameter);
                 process.StartInfo = startInfo;
                 process.StartInfo.UseShellExecute = false;
@@ -149,9 +149,9 @@ namespace EvveTia.Utility
         private static void timercallback(Object obj)
         {
             var explist = System.Diagnostics.Process.GetProcessesByName("IxtelinAppEngine");
-            // The process list is taken once, before this loop, so the loop never sees a new list.
-            // The counter is static and never reset, so after the first call later calls skip the
-            // loop.
+            // Checks once a second, up to 15 times, whether the engine has exited before it is
+            // killed.
+            tickcount = 0;
             while (tickcount++ < 15)
             {
                 if (explist.Count() == 0)
@@ -159,6 +159,8 @@ namespace EvveTia.Utility
                     exitappevent.Set();
                     return;
                 }
+                Thread.Sleep(1000);
+                explist = System.Diagnostics.Process.GetProcessesByName("IxtelinAppEngine");
             }
             if (explist.Count() > 0)
             {

@@ -406,11 +406,13 @@ namespace EvveTia.Views
         private void PairingWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             if (_deviceInfo.DeviceSolution == DeviceSolution.NagaV3Pro ||
-                _deviceInfo.DeviceSolution == DeviceSolution.WiredKeyboard)
+                _deviceInfo.DeviceSolution == DeviceSolution.WiredKeyboard ||
+                _deviceInfo.DeviceSolution == DeviceSolution.WiredViperV4Pro)
             {
                 e.Result = Common.WiredPairing(_currentDongle, _currentDevice, _deviceInfo.DeviceSolution);
             }
             else if (_deviceInfo.DeviceSolution == DeviceSolution.WirelessMouse ||
+                     _deviceInfo.DeviceSolution == DeviceSolution.WirelessKeyboard ||
                      _deviceInfo.DeviceSolution == DeviceSolution.WirelessChair)
             {
                 e.Result = Common.WirelessPairing(_currentDongle);
@@ -419,8 +421,9 @@ namespace EvveTia.Views
 
         private void PairingWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A null Result converts to 0, the same value as a failed pairing.
-            _pairingResult = Convert.ToInt32(e.Result);
+            // A null Result converts to 0, the same value as a failed pairing. An exception thrown
+            // by the pairing call is shown as a failed pairing too.
+            _pairingResult = e.Error == null ? Convert.ToInt32(e.Result) : 0;
 
             PairingResultView view = new PairingResultView(_pairingResult, _startStepNum);
             view.Show();
