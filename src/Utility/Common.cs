@@ -89,12 +89,12 @@ namespace EvveTia.Utility
                 int retry = 0;
                 for (retry = 0; retry < 3; retry++)
                 {
-                    byte GET_MIDCODE_CMD = 0x04;
+                    byte GET_DONGLE_MODE_CMD = 0x04;
                     byte[] tx_dongle = new byte[6];
                     Array.Clear(tx_dongle, 0, tx_dongle.Length);
                     tx_dongle[0] = 0x05;
                     tx_dongle[1] = 0x00;
-                    if (_device.SendCommand(dev_dongle, 0x00, 0x00, GET_MIDCODE_CMD, 0x00, 0x00, 0x06, 0x0a, 200, tx_dongle, tx_dongle) == 0x02)
+                    if (_device.SendCommand(dev_dongle, 0x00, 0x00, GET_DONGLE_MODE_CMD, 0x00, 0x00, 0x06, 0x0a, 200, tx_dongle, tx_dongle) == 0x02)
                     {
                         isDongleMode = true;
                         break;
@@ -179,10 +179,10 @@ namespace EvveTia.Utility
         {
             // The handler is copied first so an unsubscribe on another thread between the check
             // and the call cannot cause a null call.
-            var handle = RebootDeviceStateChanged;
-            if (handle != null)
+            var handler = RebootDeviceStateChanged;
+            if (handler != null)
             {
-                handle(state);
+                handler(state);
             }
         }
     }
