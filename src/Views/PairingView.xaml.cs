@@ -321,8 +321,8 @@ namespace EvveTia.Views
             // Back from the first screen returns to the main view.
             if (_startStepNum == 1)
             {
-                var _mainView = new MainView();
-                _mainView.Show();
+                var mainView = new MainView();
+                mainView.Show();
                 this.Close();
                 return;
             }
